@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+
+public class Interactable : MonoBehaviour
+{
+    public UnityEvent onInteract;
+    public List<Sprite> sprites;
+    public int sound;
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class Note : MonoBehaviour
+{
+    public string title;
+    [Multiline] public string body;
+    public List<Sprite> sprites;
+    public int id;
+}

@@ -40,6 +40,7 @@ public class Door : MonoBehaviour {
         data.locked = locked;
         data.special = special;
         data.open = open;
+        data.requireDeadBoss = requireDeadBoss;
 
         data.name = transform.name;
 

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FootstepSoundOverride : MonoBehaviour
+{
+    public int id;
+}

@@ -1,0 +1,7 @@
+using TMPro;
+using UnityEngine;
+
+public class SpeechBubble : MonoBehaviour
+{
+    public TextMeshProUGUI text;
+}

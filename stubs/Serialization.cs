@@ -18,12 +18,12 @@ namespace UnityEngine
         {
             for (Type t = type; t != null && t != stop; t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(Declared))
-                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || Ours(t) || f.IsDefined(typeof(SerializeField))))
+                    if (!f.Attributes.HasFlag(FieldAttributes.NotSerialized) && !f.IsInitOnly && (f.IsPublic || Ours(t) || f.IsDefined(typeof(SerializeField))))
                         yield return f;
         }
 
         static bool Serializable(Type t) =>
-            t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null;
+            t.IsClass && !t.IsAbstract && t.Attributes.HasFlag(TypeAttributes.Serializable) && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null;
 
         static object Empty(Type t)
         {

@@ -76,11 +76,9 @@ public class Door : MonoBehaviour {
             if (locked) {
                 if (special) {
                     GameManager.control.playerData.specialKeys -= 1;
-                    GameManager.control.Save(false);
                 }
                 else {
                     GameManager.control.playerData.keys -= 1;
-                    GameManager.control.Save(false);
                 }
             }
 
@@ -100,6 +98,8 @@ public class Door : MonoBehaviour {
             open = true;
 
             onOpen.Invoke();
+
+            if (locked) GameManager.control.Save(false);
         }
         else {
             audioSource.clip = sounds[1];

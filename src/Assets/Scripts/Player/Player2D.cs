@@ -704,7 +704,7 @@ public class Player2D : MonoBehaviour
         if (gun.reloadPerBullet)
         {
             int i = 0;
-            int j = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] : gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun];
+            int j = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] : gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun];
             if (gun.clipPrefab != null)
             {
                 for (int k = 0; k < j; k++)
@@ -741,7 +741,7 @@ public class Player2D : MonoBehaviour
             int j;
             if (GameManager.control.difficulty.discardBullets)
             j = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] : gun.ammoPerClip;
-            else j = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] : gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun];
+            else j = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] : gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun];
             int i = 0;
             while (i < (gun.reloadTime / Time.deltaTime))
             {

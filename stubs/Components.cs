@@ -24,7 +24,6 @@ namespace UnityEngine
         public void SetInteger(string name, int value) => values[name] = value;
         public void SetTrigger(string name) => values[name] = true;
         public bool GetBool(string name) => values.TryGetValue(name, out object v) && v is bool b && b;
-        public int GetInteger(string name) => values.TryGetValue(name, out object v) && v is int i ? i : 0;
     }
 
     public partial class AudioClip : Object
@@ -54,7 +53,6 @@ namespace UnityEngine
         Vector3[] positions = new Vector3[2];
 
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
     }
 
     public partial class RenderTexture : Object
@@ -74,7 +72,7 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5;
         public RenderTexture targetTexture { get; set; }
 
-        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera");
 
         // Pixels (of the target texture when there is one, else of the screen) to world units, as an orthographic camera maps them.
         public Vector3 ScreenToWorldPoint(Vector3 p)

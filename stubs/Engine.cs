@@ -352,7 +352,6 @@ namespace UnityEngine
         public static float time => Engine.time;
         public static float deltaTime => Engine.frameTime * Engine.timeScale;
         public static float timeScale { get => Engine.timeScale; set => Engine.timeScale = value; }
-        public static int frameCount => Engine.frame;
     }
 
     public enum KeyCode { None, LeftShift }

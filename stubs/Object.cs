@@ -30,8 +30,6 @@ namespace UnityEngine
 
         public override string ToString() => name;
 
-        public static T Instantiate<T>(T original) where T : Object => Engine.Clone(original, null, false, null);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Instantiate(original, position, rotation, null);
 
@@ -64,8 +62,6 @@ namespace UnityEngine
         internal bool prefab, keep;
         bool active = true;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -75,7 +71,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf => active;
@@ -86,8 +81,6 @@ namespace UnityEngine
             active = value;
             if (value) Engine.AwakeTree(this);
         }
-
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -146,8 +139,6 @@ namespace UnityEngine
         public T GetComponent<T>() => go.GetComponent<T>();
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-        public bool CompareTag(string t) => go.tag == t;
     }
 
     public partial class Behaviour : Component
@@ -155,7 +146,7 @@ namespace UnityEngine
         internal bool isEnabled = true;
 
         public bool enabled { get => isEnabled; set => isEnabled = value; }
-        public bool isActiveAndEnabled => isEnabled && go.activeInHierarchy;
+        internal bool isActiveAndEnabled => isEnabled && go.activeInHierarchy;
     }
 
     public partial class MonoBehaviour : Behaviour
@@ -165,13 +156,9 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(c => c.routine == routine);
-
-        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(c => c == routine);
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(c => c.owner == this);
     }
 
-    public partial class Transform : Component, IEnumerable
+    public partial class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -179,12 +166,11 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get => parentTransform; set => SetParent(value); }
+        public Transform parent => parentTransform;
         public Transform root => parentTransform == null ? this : parentTransform.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 lossyScale
         {
@@ -208,7 +194,6 @@ namespace UnityEngine
         }
 
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p)
         {

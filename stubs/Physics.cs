@@ -31,7 +31,7 @@ namespace UnityEngine
     {
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
-        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
+        public Rigidbody2D attachedRigidbody => go.GetComponentInParent<Rigidbody2D>();
 
         internal Vector2 center => transform.TransformPoint(offset);
 
@@ -129,16 +129,12 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public Vector2 relativeVelocity { get; internal set; }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public partial struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
-        public float distance { get; internal set; }
-        public Transform transform => collider?.transform;
     }
 
     public static partial class Physics2D
@@ -159,7 +155,7 @@ namespace UnityEngine
                 float t = c.Enter(origin, dir);
                 if (t < 0 || t > best || hit.collider != null && t == best) continue;
                 best = t;
-                hit = new RaycastHit2D { collider = c, point = origin + dir * t, distance = t };
+                hit = new RaycastHit2D { collider = c, point = origin + dir * t };
             }
             return hit;
         }

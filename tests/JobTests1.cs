@@ -72,7 +72,7 @@ public class JobTests1 : GameTest
         Assert.Equal("LEVEL TUTORIAL", Scene);
         Assert.Equal(1, Data.keys);
         Assert.Equal(Scenes.At.Door, Player.transform.position.x, 0.5f);
-        Assert.True(L.door.open);
+        Assert.True(L.door.open && L.bossDoor.requireDeadBoss && !Game.loading);
         Assert.True(L.pistol == null);
         Item[] items = Object.FindObjectsOfType<Item>();
         Assert.Contains(items, i => i.id == 6 && i.loaded);

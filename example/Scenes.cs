@@ -175,10 +175,6 @@ public static class Scenes
         gm.guns = Guns();
         gm.difficulties = Difficulties();
         gm.difficulty = gm.difficulties[1];
-        gm.playerData = new PlayerData();
-        gm.saveData = new SaveData();
-        gm.settings = new SettingData();
-        gm.onDie = new UnityEvent();
         PostProcessVolume volume = Obj("Post Processing", 0, 0, gmObject.transform).AddComponent<PostProcessVolume>();
         volume.profile = new PostProcessProfile();
         volume.profile.AddSettings<Vignette>();
@@ -313,7 +309,6 @@ public static class Scenes
         player.arms = arms;
         player.items = new[] { candle.transform, gun.transform, medkit.transform };
         player.shot = Obj("Shot", 0.5f, 0.1f, gun.transform).transform;
-        player.gun = new Gun();
         player.laserPrefab = Engine.Prefab(Line("Laser"));
         player.shotLaserPrefab = Engine.Prefab(Line("Shot Laser"));
         player.hitPrefab = Engine.Prefab(Art(Obj("Hit")).gameObject);
@@ -325,9 +320,6 @@ public static class Scenes
         player.dialogSounds = Clips("Dialog", 3);
         player.footstepSounds = Clips("Footstep", 3);
         player.hitSound = new AudioClip("Hit", 0.2f);
-        player.pickups = new List<Item>();
-        player.interactions = new List<Interactable>();
-        player.notes = new List<Note>();
         Level.player = player;
 
         // The GUI: virtual cameras, note, answers, item icons, loading, fade; pause menu and menu manager
@@ -404,7 +396,6 @@ public static class Scenes
         voiceDialog.dialog = Branch(null, 0, "Is someone there?");
         voiceDialog.dialog.usePlayerInput = false; // hands on to the NPC
         voiceDialog.next = Level.npc;
-        voiceDialog.action = new UnityEvent();
         Box(voice, 2, 2, true, 1);
         Level.voice = voiceDialog;
         GameObject objects = Obj("Objects");
@@ -419,7 +410,6 @@ public static class Scenes
         Interactable lever = leverObject.AddComponent<Interactable>();
         lever.sprites = Sprites();
         lever.sound = 1;
-        lever.onInteract = new UnityEvent();
         lever.onInteract.AddListener(blastDoor.Toggle);
         Box(leverObject, 1, 2, true, 1);
         Level.lever = lever;
@@ -566,7 +556,6 @@ public static class Scenes
         GameObject debris = Obj("Debris");
         Art(debris);
         destroyable.instantiatePrefab = Engine.Prefab(debris);
-        destroyable.onDestroy = new UnityEvent();
         destroyable.onDestroy.AddListener(destroyable.Explode);
         Box(go, 1, 2, false, 1);
         return go;
@@ -606,12 +595,10 @@ public static class Scenes
         Interactable talk = go.AddComponent<Interactable>();
         talk.sprites = Sprites();
         talk.sound = 0;
-        talk.onInteract = new UnityEvent();
         DialogGenerator dialog = go.AddComponent<DialogGenerator>();
         dialog.id = 0;
         dialog.instantiated = instantiated;
         dialog.speechBubblePrefab = Bubble();
-        dialog.action = new UnityEvent();
         dialog.dialog = Branch(null, 0, "Hello there.", "Do you like it here?");
         dialog.dialog.branches.Add(Branch("Yes", 1, "Good to hear."));
         dialog.dialog.branches.Add(Branch("No", -1, "Too bad."));
@@ -629,7 +616,6 @@ public static class Scenes
         door.dark = dark;
         door.sprites = Sprites();
         door.sounds = Clips("Door", 3).ToList(); // 0 open, 1 locked, 2 blocked
-        door.onOpen = new UnityEvent();
         Box(go, 0.5f, 3, false, 1.5f);
         Box(go, 3, 3, true, 1.5f);
         return door;
@@ -661,7 +647,7 @@ public static class Scenes
 
     static DialogBranch Branch(string answer, int rep, params string[] lines) => new DialogBranch
     {
-        dialog = lines.ToList(), answer = answer ?? "Answer", rep = rep, usePlayerInput = true, branches = new List<DialogBranch>()
+        dialog = lines.ToList(), answer = answer ?? "Answer", rep = rep
     };
 
     // ---------------------------------------------------------------- small parts
@@ -723,7 +709,6 @@ public static class Scenes
     static Button MakeButton(string name, Transform parent, UnityAction onClick)
     {
         Button button = Obj(name, 0, 0, parent).AddComponent<Button>();
-        button.onClick = new UnityEvent();
         button.onClick.AddListener(onClick);
         return button;
     }

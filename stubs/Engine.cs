@@ -141,7 +141,7 @@ namespace UnityEngine
                 Physics2D.Step();
             }
             foreach (MonoBehaviour b in Live().ToList()) if (b.started && b.isActiveAndEnabled) Send(b, "Update");
-            foreach (Coroutine c in coroutines.ToList()) if (!endOfFrame && Due(c)) Step(c);
+            foreach (Coroutine c in coroutines.ToList()) if (Due(c)) Step(c);
             endOfFrame = true;
             foreach (Coroutine c in coroutines.ToList()) if (c.waitingFor is WaitForEndOfFrame && c.resumeFrame <= frame && Due(c)) Step(c);
             endOfFrame = false;

@@ -34,7 +34,7 @@ namespace UnityEngine
             Instantiate(original, position, rotation, null);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            Engine.Clone(original, parent, true, t => { t.position = position; t.rotation = rotation; });
+            Engine.Clone(original, parent, false, t => { t.position = position; t.rotation = rotation; });
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             Engine.Clone(original, parent, worldPositionStays, null);

@@ -24,7 +24,6 @@ public class DeadBoss : MonoBehaviour
 
         yield return new WaitForSeconds(delay);
 
-        // The body may already be gone (scene change)
-        if (this != null) Destroy(gameObject);
+        Destroy(gameObject);
     }
 }

@@ -36,8 +36,6 @@ public class Enemy : MonoBehaviour
 
     private void Update()
     {
-        if (rb == null) rb = GetComponent<Rigidbody2D>();
-
         Vector2 velocity = rb.velocity;
         if (dead)
         {

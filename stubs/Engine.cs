@@ -26,7 +26,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object target, float due)> doomed = new List<(Object, float)>();
-        static (string name, AsyncOperation op)? pendingLoad;
+        static readonly Queue<(string name, AsyncOperation op)> pendingLoads = new Queue<(string, AsyncOperation)>();
         static bool building, endOfFrame;
 
         public static void Reset()
@@ -42,7 +42,7 @@ namespace UnityEngine
             errors.Clear();
             Physics2D.touching.Clear();
             SceneManager.Clear();
-            pendingLoad = null;
+            pendingLoads.Clear();
             time = 0;
             timeScale = 1;
             frame = 0;
@@ -92,13 +92,13 @@ namespace UnityEngine
         internal static AsyncOperation RequestLoad(string name)
         {
             var op = new AsyncOperation();
-            pendingLoad = (name, op);
+            pendingLoads.Enqueue((name, op));
             return op;
         }
 
         static void DoLoad(string name, AsyncOperation op)
         {
-            foreach (GameObject g in objects.Where(g => !g.transform.root.gameObject.keep).ToList()) DestroyNow(g);
+            foreach (GameObject g in objects.Where(g => !g.transform.root.gameObject.keep).ToList()) DestroyNow(g, true);
             activeScene = name;
             building = true;
             try { scenes[name](); }
@@ -118,13 +118,15 @@ namespace UnityEngine
         public static void Frame()
         {
             frame++;
-            // A requested scene is read in one frame (progress 0.9, as Unity reports it before activation) and shown the next.
-            if (pendingLoad is var (name, op))
+            // Requested scenes load in turn: each is read in one frame (progress 0.9, as Unity reports it before
+            // activation) and shown the next.
+            if (pendingLoads.Count > 0)
             {
+                var (name, op) = pendingLoads.Peek();
                 if (op.progress < 0.9f) op.progress = 0.9f;
                 else
                 {
-                    pendingLoad = null;
+                    pendingLoads.Dequeue();
                     DoLoad(name, op);
                 }
             }
@@ -267,17 +269,20 @@ namespace UnityEngine
             if (obj) doomed.Add((obj, time + t));
         }
 
-        internal static void DestroyNow(Object obj)
+        // Partners of a collider that goes get their exit messages first, while it is still there (not at a scene's unload).
+        internal static void DestroyNow(Object obj, bool unloading = false)
         {
             if (!obj) return;
             if (obj is GameObject go)
             {
+                if (!unloading) go.SetActive(false);
                 go.transform.parentTransform?.children.Remove(go.transform);
                 go.transform.parentTransform = null;
                 Kill(go);
             }
             else if (obj is Component c)
             {
+                if (c is Behaviour b) b.enabled = false;
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
             }

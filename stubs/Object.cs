@@ -80,6 +80,7 @@ namespace UnityEngine
         {
             active = value;
             if (value) Engine.AwakeTree(this);
+            else Physics2D.Leave();
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -145,7 +146,15 @@ namespace UnityEngine
     {
         internal bool isEnabled = true;
 
-        public bool enabled { get => isEnabled; set => isEnabled = value; }
+        public bool enabled
+        {
+            get => isEnabled;
+            set
+            {
+                isEnabled = value;
+                if (!value) Physics2D.Leave();
+            }
+        }
         internal bool isActiveAndEnabled => isEnabled && go.activeInHierarchy;
     }
 

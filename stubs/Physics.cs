@@ -174,13 +174,7 @@ namespace UnityEngine
                 if (rb.angularVelocity != 0) rb.transform.rotation *= Quaternion.Euler(0, 0, rb.angularVelocity * dt);
             }
 
-            foreach (var pair in touching.ToList())
-                if (!pair.a.Live || !pair.b.Live)
-                {
-                    touching.Remove(pair);
-                    if (pair.a.isTrigger || pair.b.isTrigger) Exit(pair);
-                }
-
+            Leave();
             List<Collider2D> all = Colliders(~0);
             for (int i = 0; i < all.Count; i++)
                 for (int j = i + 1; j < all.Count; j++)
@@ -211,16 +205,27 @@ namespace UnityEngine
                 }
         }
 
+        // Ends the pairs of which a collider has gone (destroyed, disabled or its object deactivated).
+        internal static void Leave()
+        {
+            foreach (var pair in touching.ToList())
+                if (!pair.a.Live || !pair.b.Live)
+                {
+                    touching.Remove(pair);
+                    if (pair.a.isTrigger || pair.b.isTrigger) Exit(pair);
+                }
+        }
+
         static void Exit((Collider2D a, Collider2D b) pair)
         {
             Send(pair.a, "OnTriggerExit2D", pair.b);
             Send(pair.b, "OnTriggerExit2D", pair.a);
         }
 
-        // Messages go to every behaviour of the receiving object, never to a destroyed one.
+        // Messages go to every behaviour of the receiving object, never to a destroyed or inactive one (one that goes).
         static void Send(Collider2D to, string message, object arg)
         {
-            if (to.destroyed || to.go.destroyed) return;
+            if (to.destroyed || !to.go.activeInHierarchy) return;
             foreach (MonoBehaviour m in to.go.components.OfType<MonoBehaviour>().ToList()) Engine.Send(m, message, arg);
         }
     }

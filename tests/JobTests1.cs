@@ -39,8 +39,10 @@ public class JobTests1 : GameTest
         Engine.Frame();
         Assert.True(GameManager.gui.loading.activeSelf);
         Assert.StartsWith("Loading", GameManager.gui.progressText.text);
-        Engine.Frames(3);
+        Assert.True(Scenes.Click("New")); // a double click: both loads complete
+        Engine.Frames(5);
         Assert.Equal("LEVEL TUTORIAL", Scene);
+        Assert.False(GameManager.gui.loading.activeSelf);
         Assert.True(Game != null && Game == Scenes.Menu.gameManager);
         Assert.Equal(0, Data.keys);
         AssertNoErrors();
@@ -65,13 +67,18 @@ public class JobTests1 : GameTest
         Scenes.WalkTo(Scenes.At.Key);
         Press("Use");
         Scenes.WalkTo(Scenes.At.Door);
+        Scenes.WalkTo(Scenes.At.SpecialKey);
         Pause("Save JSON");
         Pause("Main Menu");
         Assert.True(Scenes.Click("Load JSON"));
         Engine.Frames(6);
         Assert.Equal("LEVEL TUTORIAL", Scene);
         Assert.Equal(1, Data.keys);
-        Assert.Equal(Scenes.At.Door, Player.transform.position.x, 0.5f);
+        Assert.Equal(Scenes.At.SpecialKey, Player.transform.position.x, 0.5f);
+        Press("Use");
+        Engine.Frames(26);
+        Press("Use");
+        Assert.Equal(1, Data.specialKeys); // the scene's copy, removed by the load, is not taken too
         Assert.True(L.door.open && L.bossDoor.requireDeadBoss && !Game.loading);
         Assert.True(L.pistol == null);
         Item[] items = Object.FindObjectsOfType<Item>();
@@ -107,7 +114,7 @@ public class JobTests1 : GameTest
         Assert.Equal("LEVEL ENDLESS", Scene);
         Assert.Equal(0, Data.keys);
         Pause("Main Menu");
-        Assert.Equal("MainMenu", Scene);
+        Assert.Equal(("MainMenu", false), (Scene, Game.endlessMode));
         AssertNoErrors();
     }
 

@@ -56,6 +56,9 @@ public class JobTests2 : GameTest
         Assert.Equal(1, Player.equipped);
         Axis("Vertical", -1);
         Assert.Equal(0, Player.equipped);
+        Data.hasMedkit = false;
+        Press("3"); // not owned: the candle is put away and no icon shows
+        Assert.DoesNotContain(L.gui.itemIcons, i => i.activeSelf);
         AssertNoErrors();
     }
 

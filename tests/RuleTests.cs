@@ -65,6 +65,21 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void HandedOnDialogKeepsThePlayerTalking()
+    {
+        NewGame();
+        Data.gun = 0;
+        Press("2");
+        Player.transform.position = new Vector3(Scenes.At.Npc, 0);
+        Scenes.WalkTo(Scenes.At.Voice);
+        Engine.Frames(400);
+        Assert.True(L.gui.answers.activeSelf && Game.talkingToNpc);
+        Press("1"); // answers, and leaves the pistol in hand
+        Assert.Equal((1, 1), (Data.reputation, Player.equipped));
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void LoadWithoutASaveStartsANewGame()
     {
         Data.keys = 2;

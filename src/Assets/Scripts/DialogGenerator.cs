@@ -157,6 +157,7 @@ public class DialogGenerator : MonoBehaviour {
                 }
             }
             else {
+                StopDialog(false);
                 next.StartDialog(next.currentDialog);
                 if (currentDialog.doAction) action.Invoke();
                 if (currentDialog.branches.Count > 0) {
@@ -164,7 +165,6 @@ public class DialogGenerator : MonoBehaviour {
                     dialogNum = 0;
                 }
 
-                StopDialog(false);
                 break;
             }
         }

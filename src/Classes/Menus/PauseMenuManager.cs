@@ -49,7 +49,7 @@ namespace Menus
             Cursor.lockState = CursorLockMode.None;
             Cursor.visible = true;
             
-            StartCoroutine(GameManager.control.GoToScene("MainMenu", 0));
+            GameManager.control.StartCoroutine(GameManager.control.GoToScene("MainMenu", 0));
             
         }
 

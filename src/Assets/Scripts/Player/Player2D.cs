@@ -774,10 +774,9 @@ public class Player2D : MonoBehaviour
             anim.SetInteger("Equipped", id);
             anim.SetInteger("Gun", GameManager.control.playerData.gun);
         }
-        else if (id == -1)
+        else
         {
-            equipped = id;
-            GameManager.gui.UpdateItem(id);
+            GameManager.gui.UpdateItem(-1);
         }
         if(laser != null) Destroy(laser.gameObject);
     }

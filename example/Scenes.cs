@@ -17,10 +17,10 @@ public static class Scenes
     public static class At
     {
         public const float Player = 0, Key = 5, SpecialKey = 10, Pistol = 15, Ammo = 20, Candle = 25, Medkit = 30,
-            Bat = 35, Note = 40, Throwable = 45, Door = 50, LockedDoor = 55, SpecialDoor = 60, Lever = 65,
-            BlastDoor = 70, Npc = 75, Voice = 80, Destroyable = 85, Movable = 88, Enemy = 95, Boss = 100, BossDoor = 105,
-            SoundArea = 110, Gravel = 115, Exit = 120,
-            Trap = -8; // to the left: an enemy bullet lying in wait, that kills
+            Bat = 35, Note = 40, Throwable = 45, HeavyThrowable = 47, Door = 50, LockedDoor = 55, SpecialDoor = 60,
+            Lever = 65, BlastDoor = 70, Npc = 75, Voice = 80, Destroyable = 85, Movable = 88, Enemy = 95, Boss = 100,
+            BossDoor = 105, SoundArea = 110, Gravel = 115, Exit = 120,
+            Bandage = -2, Wound = -4, Trap = -8; // to the left: a bandage, then enemy bullets lying in wait: a wound, death
     }
 
     // The objects of the "MainMenu" scene. gameManager and sound are the kept ones (a later build's copies destroy
@@ -58,7 +58,6 @@ public static class Scenes
         public static Note note;
         public static SoundArea soundArea;
         public static FootstepSoundOverride footstepOverride;
-        public static Noise shake;
         public static Parallaxing parallax;
         public static MousePos mouse;
         public static NextLevel nextLevel;
@@ -185,7 +184,7 @@ public static class Scenes
         gm.enemyPrefabs = new[] { Engine.Prefab(MakeEnemy(0, null)) };
         gm.bossPrefabs = new[] { Engine.Prefab(MakeBoss(0, null)) };
         gm.destroyablePrefabs = new[] { Engine.Prefab(MakeDestroyable(0, null)) };
-        gm.throwablePrefabs = new[] { Engine.Prefab(MakeThrowable(0, null)) };
+        gm.throwablePrefabs = new[] { Engine.Prefab(MakeThrowable(0, 0, null)), Engine.Prefab(MakeThrowable(1, 0, null)) };
         gm.objectPrefabs = new[] { Engine.Prefab(MakeMovable(0, null, true)) };
         gm.dialogPrefabs = new[] { Engine.Prefab(MakeNpc(0, null, true)) };
         gm.endlessModeItemPrefabs = new[] { gm.itemPrefabs[2], gm.itemPrefabs[3], gm.itemPrefabs[14] };
@@ -298,6 +297,7 @@ public static class Scenes
         Box(p, 1, 2, false, 1);
         for (int i = 0; i < 3; i++) p.AddComponent<AudioSource>(); // 0 items and guns' clicks, 1 footsteps, 2 shots
         p.AddComponent<CharacterController2D>();
+        p.AddComponent<FootstepEvents>();
         Player2D player = p.AddComponent<Player2D>();
         Transform arms = Obj("Arms", 0, 1.2f, p.transform).transform;
         GameObject candle = Obj("Candle", 0.4f, 0, arms), gun = Obj("Gun", 0.5f, 0, arms), medkit = Obj("Medkit", 0.4f, 0, arms);
@@ -424,11 +424,13 @@ public static class Scenes
         Level.ammo = MakeItem(2, At.Ammo, e).GetComponent<Item>();
         Level.candle = MakeItem(5, At.Candle, e).GetComponent<Item>();
         Level.medkit = MakeItem(7, At.Medkit, e).GetComponent<Item>();
+        MakeItem(3, At.Bandage, e);
         Level.bat = MakeItem(8, At.Bat, e).GetComponent<Item>();
         Level.enemy = MakeEnemy(At.Enemy, e).GetComponent<Enemy>();
         Level.boss = MakeBoss(At.Boss, e).GetComponent<Boss>();
         Level.destroyable = MakeDestroyable(At.Destroyable, e).GetComponent<Destroyable>();
-        Level.throwable = MakeThrowable(At.Throwable, e).GetComponent<Throwable>();
+        Level.throwable = MakeThrowable(0, At.Throwable, e).GetComponent<Throwable>();
+        MakeThrowable(1, At.HeavyThrowable, e);
         GameObject noteObject = Obj("Note", At.Note, 0.5f, e);
         Art(noteObject);
         Note note = noteObject.AddComponent<Note>();
@@ -449,7 +451,7 @@ public static class Scenes
         Level.footstepOverride.id = 2;
 
         // Display helpers
-        Level.shake = Obj("Camera Shake").AddComponent<Noise>();
+        Level.camera.gameObject.AddComponent<Noise>(); // the camera follow places it each frame, Noise adds the shake
         GameObject background = Obj("Background");
         Level.parallax = background.AddComponent<Parallaxing>();
         GameObject near = Obj("Near Layer", 0, 0, background.transform), far = Obj("Far Layer", 0, 0, background.transform);
@@ -472,7 +474,8 @@ public static class Scenes
         Level.nextLevel.fade = Color.black;
         Box(exit, 2, 4, true, 2);
 
-        // Behind the player, a deadly enemy bullet lying still: walking left into it is death
+        // Behind the player, enemy bullets lying still: walking left into them is a wound, then death
+        EnemyBullet(new Vector3(At.Wound, 1), 0, 0, 40);
         Level.trap = EnemyBullet(new Vector3(At.Trap, 1), 0, 0, 1000);
     }
 
@@ -561,14 +564,16 @@ public static class Scenes
         return go;
     }
 
-    static GameObject MakeThrowable(float x, Transform parent)
+    // 0: a light bottle, 1: a heavy rock
+    static GameObject MakeThrowable(int id, float x, Transform parent)
     {
-        GameObject go = Obj("Bottle", x, 0.5f, parent);
+        GameObject go = Obj(id == 0 ? "Bottle" : "Rock", x, 0.5f, parent);
         go.layer = PropsLayer;
         Art(go);
         go.AddComponent<Rigidbody2D>().gravityScale = 0;
         Throwable throwable = go.AddComponent<Throwable>();
-        throwable.id = 0;
+        throwable.id = id;
+        throwable.heavy = id == 1;
         throwable.sprites = Sprites();
         Box(go, 1, 1, true);
         go.AddComponent<Optimiser>();

@@ -54,7 +54,7 @@ public class JobTests1 : GameTest
         NewGame();
         Pause("Save");
         SaveData s = ReadSave();
-        Assert.Equal(new[] { 7, 1, 1, 4, 1, 1, 1, 1, 2 }, new[] { s.items.Count, s.enemies.Count, s.bosses.Count, s.doors.Count,
+        Assert.Equal(new[] { 8, 1, 1, 4, 1, 1, 2, 1, 2 }, new[] { s.items.Count, s.enemies.Count, s.bosses.Count, s.doors.Count,
             s.blastDoors.Count, s.destroyables.Count, s.throwables.Count, s.objects.Count, s.dialogs.Count });
         Assert.Equal("LEVEL TUTORIAL", s.player.scene);
         AssertNoErrors();

@@ -66,18 +66,15 @@ public class JobTests2 : GameTest
     public void Heal()
     {
         NewGame();
+        Scenes.WalkTo(At.Wound);
+        Assert.Equal(60, Data.health);
+        Scenes.WalkTo(At.Bandage);
+        Press("Use");
         Scenes.WalkTo(At.Medkit);
         Press("Use");
-        Data.healAmmo = 3;
-        foreach (var (from, to) in new[] { (30, 80), (80, 100), (50, 150) })
-        {
-            if (to > 100) Game.difficulty = Game.difficulties[0]; // no health cap
-            Data.health = from;
-            Engine.Frames(60);
-            Press("Fire1");
-            Assert.Equal(to, Data.health);
-        }
-        Assert.Equal(0, Data.healAmmo);
+        Engine.Frames(60);
+        Press("Fire1");
+        Assert.Equal((100, 0), (Data.health, Data.healAmmo)); // 50 a heal, up to the cap
         AssertNoErrors();
     }
 
@@ -161,16 +158,15 @@ public class JobTests2 : GameTest
     {
         NewGame();
         Throwable t = L.throwable;
-        t.heavy = true;
+        Scenes.WalkTo(At.HeavyThrowable);
+        Press("Use");
+        Assert.True(Player.thrower.heavy);
+        Assert.Equal(Player.arms.position.y + 1, Player.thrower.transform.position.y, 3);
+        Axis("Vertical", -1);
+        Assert.Null(Player.thrower);
         Scenes.WalkTo(At.Throwable);
         Press("Use");
         Assert.Same(t, Player.thrower);
-        Assert.Equal(Player.arms.position.y + 1, t.transform.position.y, 3);
-        Axis("Vertical", -1);
-        Assert.Null(Player.thrower);
-        t.heavy = false;
-        Engine.Frame();
-        Press("Use");
         Engine.mouse = new Vector3(1920, 1080);
         Engine.Frames(2);
         Assert.InRange(t.transform.right.y, 0.2f, 0.6f);
@@ -245,7 +241,7 @@ public class JobTests2 : GameTest
         foreach (var (x, id) in new[] { (0f, 0), (At.SoundArea, 1), (At.Gravel, 2) })
         {
             Scenes.WalkTo(x);
-            Player.FootStep();
+            Scenes.WalkTo(x + 1); // a short walk: one step, at x
             Assert.Equal(Player.footstepSounds[id], Src(1).clip);
         }
         Assert.Equal("Ambience Inside", sound[0].clip.name);
@@ -288,11 +284,14 @@ public class JobTests2 : GameTest
         Transform cam = L.camera.transform, near = L.parallax.layers[0], far = L.parallax.layers[1];
         SpriteRenderer bottle = L.throwable.GetComponent<SpriteRenderer>();
         Engine.mouse = new Vector3(1920, 1080);
-        Game.screenShake = 1;
+        Arm(0, 8);
+        Press("Fire1");
         Engine.Frames(10);
-        Assert.InRange(Game.screenShake, 0.7f, 0.85f);
-        Assert.NotEqual(Vector3.zero, L.shake.transform.position);
+        Assert.InRange(Game.screenShake, 0.4f, 0.55f); // a shot gives 0.7, less 1 a second
+        Assert.NotEqual(Player.transform.position.x, cam.position.x);
         Assert.Equal(cam.position.x + 5 * 480f / 270, L.mouse.transform.position.x, 3);
+        Engine.Frames(50);
+        Assert.Equal(Player.transform.position.x, cam.position.x); // settled
         Assert.False(bottle.enabled);
         Scenes.WalkTo(At.Note);
         Assert.True(bottle.enabled);

@@ -49,6 +49,7 @@ namespace UnityEngine
             quit = false;
             activeScene = "";
             mouse = Vector3.zero;
+            (Screen.width, Screen.height) = (1920, 1080);
         }
 
         public static void AddScene(string name, Action build) => scenes[name] = build;

@@ -53,7 +53,9 @@ public class JobTests1 : GameTest
     {
         NewGame();
         Pause("Save");
+        Pause("Save");
         SaveData s = ReadSave();
+        Assert.InRange(s.player.time, 0, Time.time); // the time played, counted once
         Assert.Equal(new[] { 8, 1, 1, 4, 1, 1, 2, 1, 2 }, new[] { s.items.Count, s.enemies.Count, s.bosses.Count, s.doors.Count,
             s.blastDoors.Count, s.destroyables.Count, s.throwables.Count, s.objects.Count, s.dialogs.Count });
         Assert.Equal("LEVEL TUTORIAL", s.player.scene);
@@ -137,7 +139,11 @@ public class JobTests1 : GameTest
         Game.StartCoroutine(Game.GoToScene("LEVEL TUTORIAL", 1));
         Engine.Frames(3);
         Assert.Equal((0, 1), (Data.deaths, Data.wins));
-        Assert.Equal(1, JsonUtility.FromJson<PlayerData>(File.ReadAllText(SaveFile("TempSave.ken"))).wins);
+        Game.StartCoroutine(Game.GoToScene("LEVEL TUTORIAL", 1));
+        Engine.Frames(3);
+        PlayerData temp = JsonUtility.FromJson<PlayerData>(File.ReadAllText(SaveFile("TempSave.ken")));
+        Assert.Equal(2, temp.wins);
+        Assert.InRange(temp.time, 0, Time.time); // the time played, counted once
         AssertNoErrors();
     }
 
@@ -263,6 +269,10 @@ public class JobTests1 : GameTest
         Press("1");
         Assert.Equal(1, Data.reputation);
         Assert.False(L.gui.answers.activeSelf);
+        Engine.Frames(150); // the answer's branch is said, and its end autosaves
+        Assert.True(Said("Good to hear.") && Game.talkingToNpc);
+        Assert.Equal(1, ReadSave().player.reputation);
+        File.Delete(SaveFile());
         // the voice's trigger dialog hands on to the NPC, removes itself and autosaves
         Scenes.WalkTo(Scenes.At.Voice);
         Engine.Frames(200);

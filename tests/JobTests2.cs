@@ -104,6 +104,12 @@ public class JobTests2 : GameTest
         Arm(1, 30);
         Hold(25, "Fire1");
         Assert.InRange(Data.ammoInClip[1], 24, 27);
+        Engine.mouse = new Vector3(1920, 1080);
+        Hold(40, "Aim");
+        float up = Player.arms.right.y;
+        (Screen.width, Screen.height, Engine.mouse) = (1366, 768, new Vector3(1366, 768)); // the same corner of another screen
+        Hold(40, "Aim");
+        Assert.Equal(up, Player.arms.right.y, 2);
         AssertNoErrors();
     }
 
@@ -170,6 +176,10 @@ public class JobTests2 : GameTest
         Engine.mouse = new Vector3(1920, 1080);
         Engine.Frames(2);
         Assert.InRange(t.transform.right.y, 0.2f, 0.6f);
+        float up = t.transform.right.y;
+        (Screen.width, Screen.height, Engine.mouse) = (1366, 768, new Vector3(1366, 768)); // not a multiple of the 480x270 view
+        Engine.Frames(2);
+        Assert.Equal(up, t.transform.right.y, 3);
         Press("Fire1");
         Assert.Null(Player.thrower);
         Assert.True(t.GetComponent<Rigidbody2D>().velocity.x > 0);

@@ -147,7 +147,8 @@ public class DialogGenerator : MonoBehaviour {
                     dialogNum = 0;
                     GameManager.gui.CloseDialogAnswers();
                     pressed = false;
-                    StopDialog();
+                    speechBubble.transform.GetChild(0).GetComponent<Animator>().SetTrigger("Fade Out");
+                    Destroy(speechBubble, 5);
                 }
                 else {
                     if (currentDialog.doAction) action.Invoke();

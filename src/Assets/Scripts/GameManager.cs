@@ -52,6 +52,7 @@ public class GameManager : MonoBehaviour
     public bool loading;
     [Range(0f, 1f)]
     public float screenShake = 0;
+    private float timeCounted;
     [Header("Settings")]
     public SettingData settings = new SettingData();
 
@@ -247,7 +248,8 @@ public class GameManager : MonoBehaviour
 
         //Update Player states
         playerData.scene = SceneManager.GetActiveScene().name;
-        playerData.time += Time.time;
+        playerData.time += Time.time - timeCounted;
+        timeCounted = Time.time;
         playerData.playerX = player.transform.position.x;
         playerData.playerY = player.transform.position.y;
         playerData.playerZ = player.transform.position.z;
@@ -309,7 +311,8 @@ public class GameManager : MonoBehaviour
         if (updateData)
         {
             playerData.scene = SceneManager.GetActiveScene().name;
-            playerData.time += Time.time;
+            playerData.time += Time.time - timeCounted;
+            timeCounted = Time.time;
             playerData.playerX = player.transform.position.x;
             playerData.playerY = player.transform.position.y;
             playerData.playerZ = player.transform.position.z;

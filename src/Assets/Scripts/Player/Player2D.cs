@@ -246,8 +246,8 @@ public class Player2D : MonoBehaviour
             Equip(-1);
             if (Input.GetButton("Aim") || GameManager.control.settings.disableClickToAim)
             {
-                float ratio_x = Screen.width / Camera.main.targetTexture.width;
-                float ratio_y = Screen.height / Camera.main.targetTexture.height;
+                float ratio_x = (float)Screen.width / Camera.main.targetTexture.width;
+                float ratio_y = (float)Screen.height / Camera.main.targetTexture.height;
                 Vector2 d = (Vector2)(Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x / ratio_x, Input.mousePosition.y / ratio_y, 1f)) - arms.position);
                 float z = Mathf.Atan2(d.y, d.x);
                 float num = Mathf.Rad2Deg * z;
@@ -627,8 +627,8 @@ public class Player2D : MonoBehaviour
         items[1].gameObject.SetActive(true);
         anim.SetBool("Aiming", true);
         Debug.DrawLine(arms.transform.position, new Vector3(Camera.main.transform.GetChild(0).GetComponent<Camera>().ScreenToWorldPoint(new Vector3(Input.mousePosition.x * mouseMultiplier, Input.mousePosition.y * mouseMultiplier, 1)).x - transform.position.x, Camera.main.transform.GetChild(0).GetComponent<Camera>().ScreenToWorldPoint(new Vector3(Input.mousePosition.x * mouseMultiplier, Input.mousePosition.y * mouseMultiplier, 1)).y - transform.position.y - aimOffsetY));
-        float ratio_x = Screen.width / Camera.main.targetTexture.width;
-        float ratio_y = Screen.height / Camera.main.targetTexture.height;
+        float ratio_x = (float)Screen.width / Camera.main.targetTexture.width;
+        float ratio_y = (float)Screen.height / Camera.main.targetTexture.height;
         Vector2 d = (Vector2)(Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x / ratio_x, Input.mousePosition.y / ratio_y, 1f)) - arms.position);
         float z = Mathf.Atan2(d.y, d.x);
         float num = Mathf.Rad2Deg * z;

@@ -4,7 +4,7 @@ using Xunit;
 using At = Scenes.At;
 using L = Scenes.Level;
 
-public class JobTests2 : GameTest
+public class PlayerTests : GameTest
 {
     static AudioSource Src(int i) => Player.GetComponents<AudioSource>()[i];
     static int Count(string name) => Object.FindObjectsOfType<Transform>().Count(t => t.name == name);

@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using L = Scenes.Level;
 
-public class JobTests1 : GameTest
+public class GameFlowTests : GameTest
 {
     static string Scene => SceneManager.GetActiveScene().name;
     static bool Said(string s) => Object.FindObjectsOfType<SpeechBubble>().Any(b => b.text.text == s);
@@ -14,7 +14,7 @@ public class JobTests1 : GameTest
     static void Pause(string button) { Press("Cancel"); Assert.True(Scenes.Click(button)); Engine.Frames(3); }
 
     [Fact]
-    public void Job01StartAppliesSettings()
+    public void StartAppliesSettings()
     {
         File.WriteAllText(SaveFile("Settings.json"), JsonUtility.ToJson(new SettingData
             { skipMenuAnim = true, pixelLightCount = 3, ambientBrightness = 0.5f, difficulty = 2, vignette = false, musicVolume = -10 }));
@@ -32,7 +32,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job02NewGameLoadsTheTutorial()
+    public void NewGameLoadsTheTutorial()
     {
         Data.keys = 3;
         Assert.True(Scenes.Click("New"));
@@ -49,7 +49,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job03SaveHoldsEverything()
+    public void SaveHoldsEverything()
     {
         NewGame();
         Pause("Save");
@@ -63,7 +63,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job04LoadRestoresTheSavedGame()
+    public void LoadRestoresTheSavedGame()
     {
         NewGame();
         Scenes.WalkTo(Scenes.At.Key);
@@ -90,7 +90,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job05SettingsSurviveAQuit()
+    public void SettingsSurviveAQuit()
     {
         Game.settings.pixelLightCount = 7;
         Engine.Quit();
@@ -100,7 +100,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job06PauseMenu()
+    public void PauseMenu()
     {
         NewGame();
         Press("Cancel");
@@ -121,7 +121,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job07QuitSavesSettings()
+    public void QuitSavesSettings()
     {
         Assert.True(Scenes.Click("Quit"));
         Assert.True(Engine.quit);
@@ -130,7 +130,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job08WinsAndLossesAreCounted()
+    public void WinsAndLossesAreCounted()
     {
         NewGame();
         Game.StartCoroutine(Game.GoToScene("LEVEL TUTORIAL", 2));
@@ -148,7 +148,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job09NextLevelFadesToItsLevel()
+    public void NextLevelFadesToItsLevel()
     {
         NewGame();
         Player.transform.position = new Vector3(Scenes.At.Exit - 3, 0);
@@ -162,7 +162,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job10DeathLoadsTheSaveOrRestartsEndless()
+    public void DeathLoadsTheSaveOrRestartsEndless()
     {
         NewGame();
         Scenes.WalkTo(Scenes.At.Key);
@@ -190,7 +190,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job11EveryPickup()
+    public void EveryPickup()
     {
         NewGame();
         for (int id = 0; id < 20; id++)
@@ -209,7 +209,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job12Doors()
+    public void Doors()
     {
         NewGame();
         Scenes.WalkTo(Scenes.At.Key);
@@ -238,7 +238,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job13Interactables()
+    public void Interactables()
     {
         NewGame();
         Scenes.WalkTo(Scenes.At.Lever);
@@ -255,7 +255,7 @@ public class JobTests1 : GameTest
     }
 
     [Fact]
-    public void Job14Dialog()
+    public void Dialog()
     {
         NewGame();
         Player.transform.position = new Vector3(Scenes.At.Npc, 0);

@@ -95,8 +95,7 @@ public class DialogGenerator : MonoBehaviour {
         }
 
         if (speechBubble != null) {
-            Vector3 originalScale = transform.lossyScale;
-            speechBubble.transform.localScale = originalScale;
+            speechBubble.transform.localScale = transform.lossyScale;
         }
     }
 
@@ -138,11 +137,11 @@ public class DialogGenerator : MonoBehaviour {
                     yield return new WaitUntil(() => pressed);
 
                     if (currentDialog.doAction) action.Invoke();
-                    DialogBranch nextd = currentDialog.branches[selected];
-                    currentDialog.branches.Remove(nextd);
-                    currentDialog = nextd;
+                    DialogBranch nextBranch = currentDialog.branches[selected];
+                    currentDialog.branches.Remove(nextBranch);
+                    currentDialog = nextBranch;
 
-                    GameManager.control.playerData.reputation += nextd.rep;
+                    GameManager.control.playerData.reputation += nextBranch.rep;
 
                     dialogNum = 0;
                     GameManager.gui.CloseDialogAnswers();

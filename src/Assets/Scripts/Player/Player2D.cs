@@ -248,13 +248,13 @@ public class Player2D : MonoBehaviour
             {
                 float ratio_x = (float)Screen.width / Camera.main.targetTexture.width;
                 float ratio_y = (float)Screen.height / Camera.main.targetTexture.height;
-                Vector2 d = (Vector2)(Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x / ratio_x, Input.mousePosition.y / ratio_y, 1f)) - arms.position);
-                float z = Mathf.Atan2(d.y, d.x);
-                float num = Mathf.Rad2Deg * z;
+                Vector2 direction = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x / ratio_x, Input.mousePosition.y / ratio_y, 1f)) - arms.position;
+                float radians = Mathf.Atan2(direction.y, direction.x);
+                float angle = Mathf.Rad2Deg * radians;
                 if (!thrower.heavy)
                 {
-                    arms.transform.rotation = Quaternion.Euler(0f, 0f, num);
-                    thrower.transform.rotation = Quaternion.Euler(0f, 0f, num);
+                    arms.transform.rotation = Quaternion.Euler(0f, 0f, angle);
+                    thrower.transform.rotation = Quaternion.Euler(0f, 0f, angle);
                 }
                 else
                 {
@@ -269,7 +269,7 @@ public class Player2D : MonoBehaviour
 
                 Cursor.visible = false;
 
-                Debug.DrawRay(thrower.transform.position, Quaternion.Euler(0f, 0f, num) * Vector2.right * 20f);
+                Debug.DrawRay(thrower.transform.position, Quaternion.Euler(0f, 0f, angle) * Vector2.right * 20f);
 
 
 
@@ -278,7 +278,7 @@ public class Player2D : MonoBehaviour
                 {
                     Rigidbody2D rb = thrower.GetComponent<Rigidbody2D>();
                     rb.gravityScale = 1;
-                    rb.AddForce(Quaternion.Euler(0, 0, num) * Vector2.right * 5000);
+                    rb.AddForce(Quaternion.Euler(0, 0, angle) * Vector2.right * 5000);
 
                     // Disconnects this throwable ...
                     Collider2D[] colliders = thrower.GetComponents<Collider2D>();
@@ -392,9 +392,9 @@ public class Player2D : MonoBehaviour
         }
         else if (GetComponent<Rigidbody2D>().velocity.x > 0f)
         {
-            Vector3 localScale2 = transform.localScale;
-            localScale2.x = 1f;
-            transform.localScale = localScale2;
+            Vector3 localScale = transform.localScale;
+            localScale.x = 1f;
+            transform.localScale = localScale;
         }
         if (thrower == null) return;
         Rigidbody2D rb = thrower.GetComponent<Rigidbody2D>();
@@ -629,10 +629,10 @@ public class Player2D : MonoBehaviour
         Debug.DrawLine(arms.transform.position, new Vector3(Camera.main.transform.GetChild(0).GetComponent<Camera>().ScreenToWorldPoint(new Vector3(Input.mousePosition.x * mouseMultiplier, Input.mousePosition.y * mouseMultiplier, 1)).x - transform.position.x, Camera.main.transform.GetChild(0).GetComponent<Camera>().ScreenToWorldPoint(new Vector3(Input.mousePosition.x * mouseMultiplier, Input.mousePosition.y * mouseMultiplier, 1)).y - transform.position.y - aimOffsetY));
         float ratio_x = (float)Screen.width / Camera.main.targetTexture.width;
         float ratio_y = (float)Screen.height / Camera.main.targetTexture.height;
-        Vector2 d = (Vector2)(Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x / ratio_x, Input.mousePosition.y / ratio_y, 1f)) - arms.position);
-        float z = Mathf.Atan2(d.y, d.x);
-        float num = Mathf.Rad2Deg * z;
-        arms.transform.rotation = Quaternion.Slerp(lastRot, Quaternion.Euler(0f, 0f, num + shotOffset * transform.localScale.x), 0.2f);
+        Vector2 direction = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x / ratio_x, Input.mousePosition.y / ratio_y, 1f)) - arms.position;
+        float radians = Mathf.Atan2(direction.y, direction.x);
+        float angle = Mathf.Rad2Deg * radians;
+        arms.transform.rotation = Quaternion.Slerp(lastRot, Quaternion.Euler(0f, 0f, angle + shotOffset * transform.localScale.x), 0.2f);
         lastRot = arms.transform.rotation;
 
         Vector3 localScale = arms.transform.localScale;
@@ -704,10 +704,10 @@ public class Player2D : MonoBehaviour
         if (gun.reloadPerBullet)
         {
             int i = 0;
-            int j = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] : gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun];
+            int bulletsToLoad = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] : gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun];
             if (gun.clipPrefab != null)
             {
-                for (int k = 0; k < j; k++)
+                for (int k = 0; k < bulletsToLoad; k++)
                 {
                     GameObject clip = Instantiate(gun.clipPrefab, GameManager.control.environmentLoader.transform, true);
                     clip.transform.position = items[1].position + new Vector3(-0.3f * transform.localScale.x, 0);
@@ -716,7 +716,7 @@ public class Player2D : MonoBehaviour
                 }
             }
             PlaySound(gun.startReloadSound);
-            while (i < j)
+            while (i < bulletsToLoad)
             {
                 if (equipped != 1) break;
                 yield return new WaitForSeconds(gun.reloadTime);
@@ -738,10 +738,10 @@ public class Player2D : MonoBehaviour
                 clip.GetComponent<Rigidbody2D>().AddRelativeForce(new Vector2(Random.Range(75, 125), Random.Range(25, 75)), ForceMode2D.Force);
             }
             PlaySound(gun.reloadSound);
-            int j;
+            int bulletsToLoad;
             if (GameManager.control.difficulty.discardBullets)
-            j = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] : gun.ammoPerClip;
-            else j = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] : gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun];
+            bulletsToLoad = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] : gun.ammoPerClip;
+            else bulletsToLoad = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] < gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] ? GameManager.control.playerData.ammo[GameManager.control.playerData.gun] : gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun];
             int i = 0;
             while (i < (gun.reloadTime / Time.deltaTime))
             {
@@ -749,8 +749,8 @@ public class Player2D : MonoBehaviour
                 yield return new WaitForEndOfFrame();
                 i++;
             }
-            GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] = !GameManager.control.difficulty.discardBullets ? GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] + j : j;
-            GameManager.control.playerData.ammo[GameManager.control.playerData.gun] -= j;
+            GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] = !GameManager.control.difficulty.discardBullets ? GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun] + bulletsToLoad : bulletsToLoad;
+            GameManager.control.playerData.ammo[GameManager.control.playerData.gun] -= bulletsToLoad;
         }
     }
 
@@ -816,7 +816,6 @@ public class Player2D : MonoBehaviour
                 }
                 else if (hit.collider.GetComponent<EnemyBullet>())
                 {
-                    Quaternion inverse = Quaternion.Inverse(hit.collider.transform.rotation);
                     hit.collider.GetComponent<EnemyBullet>().rb.velocity = transform.rotation * Vector2.up * hit.collider.GetComponent<EnemyBullet>().speed;
                     hit.collider.GetComponent<EnemyBullet>().Die();
                 }
@@ -855,17 +854,17 @@ public class Player2D : MonoBehaviour
         }
         else if (collision.GetComponent<Door>())
         {
-            var item = collision.GetComponent<Door>();
-            item.GetComponent<SpriteRenderer>().sprite = item.sprites[1];
-            openableDoor = item;
+            var door = collision.GetComponent<Door>();
+            door.GetComponent<SpriteRenderer>().sprite = door.sprites[1];
+            openableDoor = door;
         }
         else if (collision.GetComponent<Interactable>())
         {
-            var item = collision.GetComponent<Interactable>();
-            if (item.enabled)
+            var interactable = collision.GetComponent<Interactable>();
+            if (interactable.enabled)
             {
-                interactions.Add(item);
-                item.GetComponent<SpriteRenderer>().sprite = item.sprites[1];
+                interactions.Add(interactable);
+                interactable.GetComponent<SpriteRenderer>().sprite = interactable.sprites[1];
             }
         }
         else if (collision.GetComponent<Throwable>())
@@ -875,9 +874,9 @@ public class Player2D : MonoBehaviour
         }
         else if (collision.GetComponent<Note>())
         {
-            var item = collision.GetComponent<Note>();
-            notes.Add(item);
-            item.GetComponent<SpriteRenderer>().sprite = item.sprites[1];
+            var note = collision.GetComponent<Note>();
+            notes.Add(note);
+            note.GetComponent<SpriteRenderer>().sprite = note.sprites[1];
         }
     }
 
@@ -891,18 +890,18 @@ public class Player2D : MonoBehaviour
         }
         else if (collision.GetComponent<Door>())
         {
-            var item = collision.GetComponent<Door>();
-            item.GetComponent<SpriteRenderer>().sprite = item.sprites[0];
+            var door = collision.GetComponent<Door>();
+            door.GetComponent<SpriteRenderer>().sprite = door.sprites[0];
             openableDoor = null;
         }
         else if(collision.GetComponent<Interactable>())
         {
-            var item = collision.GetComponent<Interactable>();
-            interactions.Remove(item);
-            item.GetComponent<SpriteRenderer>().sprite = item.sprites[0];
-            if(item.GetComponent<DialogGenerator>())
+            var interactable = collision.GetComponent<Interactable>();
+            interactions.Remove(interactable);
+            interactable.GetComponent<SpriteRenderer>().sprite = interactable.sprites[0];
+            if(interactable.GetComponent<DialogGenerator>())
             {
-                item.GetComponent<DialogGenerator>().StopDialog(true);
+                interactable.GetComponent<DialogGenerator>().StopDialog(true);
                 GameManager.gui.CloseDialogAnswers();
                 GameManager.control.talkingToNpc = false;
             }
@@ -915,9 +914,9 @@ public class Player2D : MonoBehaviour
         }
         else if (collision.GetComponent<Note>())
         {
-            var item = collision.GetComponent<Note>();
-            notes.Remove(item);
-            item.GetComponent<SpriteRenderer>().sprite = item.sprites[0];
+            var note = collision.GetComponent<Note>();
+            notes.Remove(note);
+            note.GetComponent<SpriteRenderer>().sprite = note.sprites[0];
             GameManager.gui.CloseNote();
         }
     }
@@ -928,29 +927,29 @@ public class Player2D : MonoBehaviour
         {
             if (collision.relativeVelocity.magnitude > 0.5)
             {
-                var item = collision.collider.GetComponent<Door>();
-                if (item.locked && GameManager.control.playerData.keys < 1 && !item.special || item.locked && GameManager.control.playerData.specialKeys < 1 && item.special)
+                var door = collision.collider.GetComponent<Door>();
+                if (door.locked && GameManager.control.playerData.keys < 1 && !door.special || door.locked && GameManager.control.playerData.specialKeys < 1 && door.special)
                 {
-                    GameObject text = Instantiate(textPrefab, item.transform.position + new Vector3(0, 3), item.transform.rotation);
+                    GameObject text = Instantiate(textPrefab, door.transform.position + new Vector3(0, 3), door.transform.rotation);
                     text.transform.GetChild(0).GetChild(0).GetComponent<TMPro.TextMeshProUGUI>().text = "It's locked.";
                     text.GetComponentInChildren<Animator>().SetTrigger("Fade Out");
                     Destroy(text, 6f);
                 }
-                else if (item.disabled)
+                else if (door.disabled)
                 {
-                    GameObject text = Instantiate(textPrefab, item.transform.position + new Vector3(0, 3), item.transform.rotation);
+                    GameObject text = Instantiate(textPrefab, door.transform.position + new Vector3(0, 3), door.transform.rotation);
                     text.transform.GetChild(0).GetChild(0).GetComponent<TMPro.TextMeshProUGUI>().text = "It's blocked from the other side.";
                     text.GetComponentInChildren<Animator>().SetTrigger("Fade Out");
                     Destroy(text, 6f);
                 }
-                else if (item.requireDeadBoss && GameManager.control.bosses.Count > 0)
+                else if (door.requireDeadBoss && GameManager.control.bosses.Count > 0)
                 {
-                    GameObject text = Instantiate(textPrefab, item.transform.position + new Vector3(0, 3), item.transform.rotation);
+                    GameObject text = Instantiate(textPrefab, door.transform.position + new Vector3(0, 3), door.transform.rotation);
                     text.transform.GetChild(0).GetChild(0).GetComponent<TMPro.TextMeshProUGUI>().text = "Kill the boss first.";
                     text.GetComponentInChildren<Animator>().SetTrigger("Fade Out");
                     Destroy(text, 6f);
                 }
-                item.Open(false);
+                door.Open(false);
                 delay = Time.time + 0.5f;
             }
         }
